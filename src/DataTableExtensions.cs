@@ -53,8 +53,7 @@ namespace MvcDataTables
             // Only generic enumerables count, so a string is printed as text, not as "n items...".
             if (IsEnumerable(obj.GetType()))
             {
-                // The cast needs a sequence of reference types; a List of int would fail here.
-                var enumerable = (IEnumerable<object>)obj;
+                var enumerable = ((System.Collections.IEnumerable)obj).Cast<object>();
                 var length = enumerable.Count();
 
                 // Three elements give "3 items..."; an empty collection prints nothing.
