@@ -57,7 +57,7 @@ namespace MvcDataTables
                 var length = enumerable.Count();
 
                 // Three elements give "3 items..."; an empty collection prints nothing.
-                return length > 0 ? String.Format("{0} items...", enumerable.Count()) : String.Empty;
+                return length > 0 ? String.Format("{0} items...", length) : String.Empty;
             }
 
             return obj.ToString();

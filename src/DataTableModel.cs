@@ -151,7 +151,7 @@ namespace MvcDataTables
                     if (columns.Last() != column) { stringBuilder.AppendLine(","); }
                 }
 
-                var html = String.Format(
+                return String.Format(
 @".makeEditable({{
     {0} //sUpdateURL: ""/Controller/UpdateData"",
     {1} //sAddURL: ""/Controller/AddData"",
@@ -164,8 +164,6 @@ namespace MvcDataTables
  , GetEditableUrl("sAddURL", AddSource)
  , GetEditableUrl("sDeleteURL", DeleteSource)
  , stringBuilder);
-
-                return html;
             }
         }
 
@@ -228,9 +226,7 @@ namespace MvcDataTables
             {
                 stringBuilder.Append(String.Format("<th>{0}</th>", t.Name));
             }
-           var html = String.Format("<table><thead><tr>{0}</tr></thead><tbody></tbody></table>", stringBuilder);
-
-            return html;
+            return String.Format("<table><thead><tr>{0}</tr></thead><tbody></tbody></table>", stringBuilder);
         }
 
         public string AddableHtml
@@ -257,7 +253,7 @@ namespace MvcDataTables
                 stringBuilder.AppendLine(String.Format("<label for=\"{0}\">{0}</label><input type=\"text\" name=\"{0}\" id=\"{0}\"/><br />", column));
             }
 
-            var html = String.Format(
+            return String.Format(
 @"<div>
     <form id=""{2}"" action=""#"" title=""Add {1}"">
         <fieldset>
@@ -265,8 +261,6 @@ namespace MvcDataTables
         </fieldset>
     </form>
 </div>", stringBuilder, EnumeratedName, id);
-
-            return html;
         }
 
         public string AddableHtmlForEnumeratedTypes
@@ -290,9 +284,7 @@ namespace MvcDataTables
     {0}
 </script>", javascriptBuilder));
 
-                var html = stringBuilder.ToString();
-
-                return html;
+                return stringBuilder.ToString();
             }
         }
 
@@ -326,9 +318,7 @@ function GetEnumeratedColumns() {{
                     stringBuilder.Append(String.Format("\"{0}\"", column.Name));
                 }
 
-                var html = String.Format(function, stringBuilder);
-
-                return html;
+                return String.Format(function, stringBuilder);
             }
         }
 
