@@ -222,9 +222,9 @@ namespace MvcDataTables
             var type = generics[0];
 
             var stringBuilder = new StringBuilder();
-            foreach (var t in type.GetProperties().Where(lmb => lmb.CanRead))
+            foreach (var property in type.GetProperties().Where(lmb => lmb.CanRead))
             {
-                stringBuilder.Append(String.Format("<th>{0}</th>", t.Name));
+                stringBuilder.Append(String.Format("<th>{0}</th>", property.Name));
             }
             return String.Format("<table><thead><tr>{0}</tr></thead><tbody></tbody></table>", stringBuilder);
         }
